@@ -15,12 +15,12 @@ namespace Syvetix.EFP
     {
 
         /// <summary>
-        /// Always reports a non-correction run, whatever value was passed as filingCorrectedForms.
-        /// That flag affects only the 1099-PATR and 1099-C row filters.
+        /// Reports the value passed as filingCorrectedForms, which also chooses the 1099-PATR and
+        /// 1099-C rows.
         /// </summary>
         public override bool IsCorrection()
         {
-            return false;
+            return this.CorrectedForms;
         }
         /// <summary>
         /// Reads a global setting, not a snapshot value, so every snapshot on the same database
@@ -448,8 +448,8 @@ namespace Syvetix.EFP
             var dic = new Dictionary<string, object>();
             if (this._additionalWageBasesCache == null)
             {
-                // The wage-base table is loaded on the first call and reused for all later calls.
-                // The procedure is filtered by that call's jurisdiction and type.
+                // The wage-base table is loaded whole on the first call and reused for all later
+                // calls.
                 this._additionalWageBasesCache = new Dictionary<CompanyAdditionalWageBasesKey, decimal>();
                 using (var connection = new SqlConnection(ConnectionString))
                 {
@@ -457,8 +457,8 @@ namespace Syvetix.EFP
                     using (var command = new SqlCommand("ESP_GetAdditionalWageBases", connection))
                     {
                         command.CommandType = System.Data.CommandType.StoredProcedure;
-                        command.Parameters.AddWithValue("@jurisdiction", jurisdiction);
-                        command.Parameters.AddWithValue("@type", type);
+                        command.Parameters.AddWithValue("@jurisdiction", null);
+                        command.Parameters.AddWithValue("@type", null);
 
                         using (var dr = command.ExecuteReader())
                         {
@@ -907,7 +907,7 @@ namespace Syvetix.EFP
                     {
                         command.CommandType = System.Data.CommandType.StoredProcedure;
                         command.Parameters.AddWithValue("@SnapshotID", this.SnapshotID);
-                        command.Parameters.AddWithValue("@CompanyID", companyID);
+                        command.Parameters.AddWithValue("@CompanyID", null);
                         using (var dr = command.ExecuteReader())
                         {
                             while (dr.Read())
@@ -1556,7 +1556,7 @@ namespace Syvetix.EFP
                     using (var command = new SqlCommand("ESP_GetVendors", connection))
                     {
                         command.CommandType = System.Data.CommandType.StoredProcedure;
-                        command.Parameters.AddWithValue("@CompanyID", companyID);
+                        command.Parameters.AddWithValue("@CompanyID", null);
                         command.Parameters.AddWithValue("@SnapshotID", this.SnapshotID);
                         using (var dr = command.ExecuteReader())
                         {
@@ -2656,6 +2656,25 @@ namespace Syvetix.EFP
             if (!_rl1SlipsCache.ContainsKey(companyID))
             {
                 var values = new List<Dictionary<string, object>>();
+                using (SqlConnection cnn = new SqlConnection(this.ConnectionString))
+                {
+                    cnn.Open();
+                    using (SqlCommand cmd = new SqlCommand("ESP_GetRecipientRL1s", cnn))
+                    {
+                        cmd.CommandType = System.Data.CommandType.StoredProcedure;
+                        cmd.Parameters.AddWithValue("@CompanyID", companyID);
+                        cmd.Parameters.AddWithValue("@SnapshotID", SnapshotID);
+                        using (SqlDataReader rdr = cmd.ExecuteReader())
+                        {
+                            while (rdr.Read())
+                            {
+                                var value = GetDataFromSqlDataReader(rdr);
+                                values.Add(value);
+                            }
+                        }
+                    }
+                }
+
                 _rl1SlipsCache[companyID] = values;
             }
             foreach (var value in _rl1SlipsCache[companyID])
