@@ -537,6 +537,7 @@ namespace Syvetix.EFP.Stubs
             {
                 if (declared == "bigint")
                 {
+                    // INT8's code; sent as INTN of length 8.
                     return 0x7F;
                 }
                 if (declared.Contains("int"))
