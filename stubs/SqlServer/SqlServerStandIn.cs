@@ -159,13 +159,13 @@ namespace Syvetix.EFP.Stubs
             var header = new byte[8];
             do
             {
-                if (!ReadExactly(stream, header))
+                if (stream.ReadAtLeast(header, header.Length, false) < header.Length)
                 {
                     return null;
                 }
                 type = header[0];
                 var body = new byte[((header[2] << 8) | header[3]) - 8];
-                if (!ReadExactly(stream, body))
+                if (stream.ReadAtLeast(body, body.Length, false) < body.Length)
                 {
                     return null;
                 }
@@ -173,19 +173,6 @@ namespace Syvetix.EFP.Stubs
             }
             while ((header[1] & 0x01) == 0);
             return message.ToArray();
-        }
-
-        private static bool ReadExactly(Stream stream, byte[] buffer)
-        {
-            for (int read = 0, n; read < buffer.Length; read += n)
-            {
-                n = stream.Read(buffer, read, buffer.Length - read);
-                if (n == 0)
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         /// <summary>Sends a token stream as server packets (type 0x04) of at most PacketSize bytes.</summary>

@@ -52,7 +52,7 @@ namespace Syvetix.EFP.Tests
             int count = columns.Split(',').Length;
             for (int row = 0; row < values.Length; row += count)
             {
-                var names = Enumerable.Range(row, count).Select(i => "@p" + (i - row));
+                var names = Enumerable.Range(0, count).Select(i => "@p" + i);
                 Run("INSERT INTO " + table + " (" + columns + ") VALUES (" + string.Join(", ", names) + ")", values.Skip(row).Take(count).ToArray());
             }
         }
