@@ -1074,7 +1074,6 @@ namespace Syvetix.EFP
             var key = new CompanyEmployeeStateKey(companyID, employeeID, state);
             if (this._employeeForStateCache == null)
             {
-                this._employeeForStateCache = new Dictionary<CompanyEmployeeStateKey, Dictionary<string, object>>();
                 var cacheLocation = new Dictionary<CompanyEmployeeStateKey, Dictionary<string, object>>();
                 using (var connection = new SqlConnection(ConnectionString))
                 {
@@ -1207,8 +1206,7 @@ namespace Syvetix.EFP
 
                         }
                         // The cache is published only after all procedures have run. If one of the
-                        // first three throws, the field stays as the empty dictionary assigned
-                        // above.
+                        // first three throws, the field stays null and the next call reads again.
                         this._employeeForStateCache = cacheLocation;
                     }
 
@@ -1271,7 +1269,6 @@ namespace Syvetix.EFP
             var key = new CompanyEmployeeStateLocalMuniKey(companyID, employeeID, state, localCode, municipalityCode);
             if (this._employeeForLocalCache == null)
             {
-                this._employeeForLocalCache = new Dictionary<CompanyEmployeeStateLocalMuniKey, Dictionary<string, object>>();
                 var cacheLocation = new Dictionary<CompanyEmployeeStateLocalMuniKey, Dictionary<string, object>>();
                 // Indexes the merged state rows by company, employee and state, so that each local
                 // row can be joined to its state row.
@@ -1397,7 +1394,6 @@ namespace Syvetix.EFP
             var key = new CompanyEmployeeStateLocalMuniTaxTypeKey(companyID, employeeID, state, localCode, municipalityCode, taxType);
             if (this._employeeForLocalOtherCache == null)
             {
-                this._employeeForLocalOtherCache = new Dictionary<CompanyEmployeeStateLocalMuniTaxTypeKey, List<Dictionary<string, object>>>();
                 var cacheLocation = new Dictionary<CompanyEmployeeStateLocalMuniTaxTypeKey, Dictionary<string, object>>();
                 var stateCache = new Dictionary<CompanyEmployeeStateKey, Dictionary<string, object>>();
                 Dictionary<CompanyEmployeeStateKey, bool> usedKeys = new Dictionary<CompanyEmployeeStateKey, bool>();
@@ -1467,6 +1463,7 @@ namespace Syvetix.EFP
                 }
                 // Indexed after the state join so that both real rows and the null-local entries
                 // are reachable through the same key combinations.
+                this._employeeForLocalOtherCache = new Dictionary<CompanyEmployeeStateLocalMuniTaxTypeKey, List<Dictionary<string, object>>>();
                 foreach (var returnedKey in cacheLocation.Keys)
                 {
                     foreach (var newKey in returnedKey.GenerateAllNullKeyCombinations<CompanyEmployeeStateLocalMuniTaxTypeKey>())
