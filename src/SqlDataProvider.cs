@@ -474,17 +474,15 @@ namespace Syvetix.EFP
                                 var newKey = new CompanyAdditionalWageBasesKey(dicJurisdiction, dicType, dicSubType, from, to);
 
                                 Dictionary<string, object> result = GetDataFromSqlDataReader(dr);
-                                // Despite its name, this variable carries the parsed wage base
-                                // into the cache.
-                                decimal unusedDecimalVariable;
+                                decimal wageBase;
                                 // Rows whose WageBase is NULL, or does not parse as a decimal, are
                                 // left out of the cache entirely. They then count as "no wage
                                 // base" for that range.
-                                if (result.ContainsKey("WageBase") && decimal.TryParse(result["WageBase"].ToString(), out unusedDecimalVariable))
+                                if (result.ContainsKey("WageBase") && decimal.TryParse(result["WageBase"].ToString(), out wageBase))
                                 {
                                     // Add throws if two rows share jurisdiction, type, subtype and
                                     // both dates.
-                                    this._additionalWageBasesCache.Add(newKey, unusedDecimalVariable);
+                                    this._additionalWageBasesCache.Add(newKey, wageBase);
                                 }
 
                             }
